@@ -65,7 +65,7 @@ namespace Binarytree.Data
             var result = sqlConnection.Query<T>(GetCommandDefinition(Command, ConnectionInfo));
             return result.ToList();
         }
-        public Object QueryList(Configuration.QueryCommand Command, Configuration.IConnectionInfo ConnectionInfo)
+        public List<dynamic> QueryList(Configuration.QueryCommand Command, Configuration.IConnectionInfo ConnectionInfo)
         {
             if (ConnectionInfo.Connection != null)
                 sqlConnection = CloneConnection(ConnectionInfo.Connection);

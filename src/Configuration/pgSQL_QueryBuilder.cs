@@ -4,10 +4,8 @@ using System.Linq;
 
 
 using Binarytree.Data.Mapping;
-using Binarytree.Data.Collections;
 using Binarytree.Data.Enums;
 using Binarytree.Data.Extenders;
-using Binarytree.Data.Infrastructure.CS;
 
 namespace Binarytree.Data.Configuration {
     /// <summary>

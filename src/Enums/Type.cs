@@ -10,7 +10,8 @@ namespace Binarytree.Data.Enums
 		Select = 1,
 		Insert = 2,
 		Update = 3,
-		Delete = 4
+		Delete = 4,
+		None = 5
 	}
 
 	public enum dbDataType

@@ -31,4 +31,11 @@ namespace Binarytree.Data.Mapping
 		/// </summary>
 		Dictionary<string, string> QueryTemplates { get; }
 	}
+
+	/// <summary>
+	/// Database mapping of the entity T; QueryBuilder.GetMapper looks for a class that implements it
+	/// </summary>
+	public interface IDataMap<T> : IDataMap
+	{
+	}
 }
