@@ -66,7 +66,7 @@ namespace Binarytree.Data.Extenders {
                         bf.Append(QueryBuilder.FilterConstruct(Parameter, Node.value)).Append(" AND ");
                     }
                     else
-                        bf.Append(ColumnKey(Node.key)).Append(QueryBuilder.GetOperatorString(Node.mark)).Append("'").Append((Node.value ?? "").Replace("'", "''")).Append("' AND ");
+                        bf.Append(ColumnKey(Node.key)).Append(" ").Append(QueryBuilder.GetOperatorString(Node.mark)).Append(" '").Append((Node.value ?? "").Replace("'", "''")).Append("' AND ");
                 }
 
                 if (quickFilter.Count > 1)
@@ -79,7 +79,7 @@ namespace Binarytree.Data.Extenders {
                         bf.Append(QueryBuilder.FilterConstruct(Parameter, Node.value)).Append(" OR ");
                     }
                     else
-                        bf.Append(ColumnKey(Node.key)).Append(QueryBuilder.GetOperatorString(Node.mark)).Append("'").Append((Node.value ?? "").Replace("'", "''")).Append("' OR ");
+                        bf.Append(ColumnKey(Node.key)).Append(" ").Append(QueryBuilder.GetOperatorString(Node.mark)).Append(" '").Append((Node.value ?? "").Replace("'", "''")).Append("' OR ");
                 }
 
                 foreach (SortNode Node in sort) {
