@@ -260,7 +260,11 @@ namespace Binarytree.Data.Configuration
             string Column = Builder.DelimiterStart + prop.ColumnName + Builder.DelimiterEnd;
             Operator Operation = (Operator)prop.CommandFlags["FilterCase"];
             if (prop.PropertyType == typeof(string))
-                Column = "lower(" + Column + ")"; //fix for pgsql
+            {
+                // string comparisons ignore case: the column and the value are both lowered
+                Column = "lower(" + Column + ")";
+                Value = (Value as string)?.ToLowerInvariant() ?? Value;
+            }
             string Filter;
             if (Value == null)
             {
@@ -317,24 +321,10 @@ namespace Binarytree.Data.Configuration
                 }
                 else if (prop.PropertyType == typeof(DateTime))
                 {
-                    DateTime date = Convert.ToDateTime(Value);
-                    StringBuilder sbvalue = new StringBuilder();
-                    if (Operation != Operator.LessOrEqual)
-                    {
-                        sbvalue
-                            .Append(date.Day.ToString().PadLeft(2, '0')).Append('/')
-                            .Append(date.Month.ToString().PadLeft(2, '0')).Append('/')
-                            .Append(date.Year.ToString());
-                    }
-                    else
-                    {
-                        sbvalue
-                            .Append(date.Day.ToString().PadLeft(2, '0')).Append('/')
-                            .Append(date.Month.ToString().PadLeft(2, '0')).Append('/')
-                            .Append(date.Year.ToString())
-                            .Append(" 23:59:59");
-                    }
-                    Filter = new StringBuilder("(" + Column + " ").Append(GetOperatorString(Operation) + " ").Append(ColumnValue(prop, sbvalue.ToString())).Append(')').ToString();
+                    DateTime date = Convert.ToDateTime(Value, culture).Date;
+                    if (Operation == Operator.LessOrEqual)
+                        date = date.AddDays(1).AddSeconds(-1);
+                    Filter = new StringBuilder("(" + Column + " ").Append(GetOperatorString(Operation) + " ").Append(ColumnValue(prop, date)).Append(')').ToString();
                 }
                 else
                 {
