@@ -15,10 +15,10 @@ namespace Binarytree.Data.Mapping
 	{
 		public string EntityName { get; set; } = typeof(T).Name;
 		public dbObjectType EntityType { get; set; } = dbObjectType.Table;
-		public IList<IDataProperty> Properties { get; set; } = typeof(T).GetProperties()
+		public IList<IDataProperty> Properties { get; } = typeof(T).GetProperties()
 			.Select(p => (IDataProperty)new DataProperty { Name = p.Name, PropertyType = p.PropertyType, ColumnName = p.Name })
 			.ToList();
-		public Dictionary<string, string> QueryTemplates { get; set; } = new Dictionary<string, string>();
+		public Dictionary<string, string> QueryTemplates { get; } = new Dictionary<string, string>();
 
 		/// <summary>
 		/// The mapped column of a property, to set its flags and name
