@@ -18,7 +18,7 @@ public class JobTests
 		Assert.Equal(1, ann.Id);
 		Assert.Equal(DateTime.Today, ann.Created.Date);
 		Assert.Equal(new[] { 2, 3 }, more.Select(p => p.Id));
-		Assert.Equal(new DateTime(1990, 4, 2), db.Query<Person>("SELECT born FROM person ORDER BY person_id")[0].Born);
+		Assert.Equal(new[] { new DateTime(1990, 4, 2), default }, db.Query<Person>("SELECT born FROM person ORDER BY person_id").Take(2).Select(p => p.Born));
 	}
 
 	[Fact]
@@ -49,6 +49,10 @@ public class JobTests
 		Assert.Equal((1, 31, "anon"), (updated.Id, updated.Age, updated.Nickname));
 		Assert.Equal((2, "anon"), (inserted[0].Id, inserted[0].Nickname));
 		Assert.Equal(2, db.Select<Person>().Count);
+
+		var plainMap = new Configuration.QueryBuilder(dbType.PostgreSQL).GetMapper<Plain>();
+		string sql = new Configuration.pgSQL_QueryBuilder().UpSert(new[] { "\"Label\"='x'", "\"Id\", \"Label\"", "5, 'x'" }, "Where \"Id\"=5", plainMap);
+		Assert.Equal((5, "x"), db.Query<Plain>(sql).Select(p => (p.Id, p.Label)).Single());
 	}
 
 	[Fact]

@@ -126,10 +126,16 @@ namespace Binarytree.Data.Configuration
                 case ">":
                     return Operator.Greater;
                 case ">=":
+                case "=>":
                     return Operator.GreaterOrEqual;
                 case "<":
+                case "less":
                     return Operator.Less;
                 case "<=":
+                case "=<":
+                case "lessorequal":
+                case "lessthanorequal":
+                case "lessequal":
                     return Operator.LessOrEqual;
                 case "<>":
                     return Operator.Different;
@@ -142,6 +148,7 @@ namespace Binarytree.Data.Configuration
                 case "greater":
                     return Operator.Greater;
                 case "greaterorequal":
+                case "greaterthanorequal":
                     return Operator.GreaterOrEqual;
                 case "greaterequal":
                     return Operator.GreaterOrEqual;
@@ -161,6 +168,7 @@ namespace Binarytree.Data.Configuration
                     return Operator.Like;
                 case "in":
                     return Operator.In;
+                case "not in":
                 case "notin":
                     return Operator.NotIn;
                 case "is":
@@ -405,8 +413,10 @@ namespace Binarytree.Data.Configuration
             string[] resultado = new string[] { "", "" };
             if (Sort != null)
                 if (Sort.Length > 0)
+                {
                     sb.Append(Sort).Append(" ,");
-            sb12.Append(Sort).Append(" ,");
+                    sb12.Append(Sort).Append(" ,");
+                }
             foreach (DataProperty p in Mapper.Properties.Where(p => (bool)p.Flags[PropertyFlags.isSort] == true))
             {
                 if ((dbSortDirection)p.CommandFlags["Sort"] == dbSortDirection.DESC)

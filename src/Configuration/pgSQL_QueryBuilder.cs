@@ -45,7 +45,7 @@ namespace Binarytree.Data.Configuration {
             DateTime Date=Convert.ToDateTime(Value);
 
             return new StringBuilder("")
-                .Append("'" +Date.Year.ToString()+"/")
+                .Append("'" +Date.Year.ToString("0000")+"/")
                 .Append(Date.Month.ToString() + "/" + Date.Day.ToString())
                 .Append(" " + Date.Hour.ToString() + ":")
                 .Append(Date.Minute.ToString() + ":" + Date.Second.ToString())
@@ -155,8 +155,8 @@ namespace Binarytree.Data.Configuration {
                 .Append(" (")
                 .Append(Columns[1])
                 .Append(") ")
-                .Append("SELECT").Append(Columns[2])
-                .Append("WHERE NOT EXISTS (SELECT 1 FROM update_outcome LIMIT 1) RETURNING *)")
+                .Append("SELECT ").Append(Columns[2])
+                .Append(" WHERE NOT EXISTS (SELECT 1 FROM update_outcome LIMIT 1) RETURNING *)")
                 .Append(" SELECT * FROM update_outcome UNION ALL SELECT * FROM insert_outcome;")
                 .ToString();
         }
