@@ -19,11 +19,12 @@ namespace Binarytree.Data
         private IDbConnection sqlConnection = null;
         /// <summary>
         /// Cloning through ICloneable gives this class its own connection object, so Dispose acts
-        /// on the copy rather than the caller's instance.
+        /// on the copy rather than the caller's instance. The clone held before is disposed.
         /// </summary>
         private IDbConnection CloneConnection(IDbConnection connection)
         {
             if (connection == null) throw new ArgumentNullException("connection");
+            sqlConnection?.Dispose();
             return (IDbConnection)(connection as System.ICloneable).Clone();
         }
 
@@ -79,9 +80,8 @@ namespace Binarytree.Data
             if (ConnectionInfo.Connection != null)
                 sqlConnection = CloneConnection(ConnectionInfo.Connection);
 
-            // Unlike QueryList, the sequence Dapper returns is passed back as is, not copied into
-            // a list.
-            return sqlConnection.Query(GetCommandDefinition(Command, ConnectionInfo));
+            // Copied into a list, so the rows outlive the clone that Dispose or the next call releases.
+            return sqlConnection.Query(GetCommandDefinition(Command, ConnectionInfo)).ToList();
         }
         public bool NonQuery(Configuration.QueryCommand Command, Configuration.IConnectionInfo ConnectionInfo)
         {

@@ -34,7 +34,7 @@ namespace Binarytree.Data
         public SQLExecute(IConnectionInfo ConnectionInfo = null)
         {
             // Setup defaults 
-            ConnectionInformation.Connection = CloneConnection(ConnectionInfo.Connection);
+            ConnectionInformation.Connection = CloneConnection(ConnectionInfo?.Connection);
             ConnectionInformation.DatabaseType = (ConnectionInfo.DatabaseType);
             ConnectionInformation.QueryCaching = ConnectionInfo.QueryCaching;
             ConnectionInformation.TimeOut = ConnectionInfo.TimeOut;
@@ -43,7 +43,10 @@ namespace Binarytree.Data
         public void Dispose()
         {
             if (ConnectionInformation != null)
+            {
+                ConnectionInformation.Connection.Dispose();
                 ConnectionInformation = null;
+            }
         }
 
         private bool isList<T>(Type Type)

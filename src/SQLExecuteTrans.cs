@@ -50,6 +50,7 @@ namespace Binarytree.Data
 			RollbackTransaction();
 			if (_connection_info != null)
 			{
+				_connection_info.Connection.Dispose();
 				_connection_info = null;
 			}
 		}
@@ -305,7 +306,7 @@ namespace Binarytree.Data
 		public T ExecuteScalar<T>(string query)
 		{
 			var cmd = new CommandDefinition(query, null, _transaction, commandTimeout: _connection_info.TimeOut, commandType: CommandType.Text, flags: CommandFlags.None, allowCaching: _connection_info.QueryCaching);
-			return (T)_connection_info.Connection.ExecuteScalar(cmd);
+			return _connection_info.Connection.ExecuteScalar<T>(cmd);
 		}
 
 		/// <summary>
@@ -315,6 +316,7 @@ namespace Binarytree.Data
 		{
 			try
 			{
+				last_error = null;
 				return ExecuteScalar<T>(query);
 			}
 			catch (Exception e)

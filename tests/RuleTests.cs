@@ -144,6 +144,12 @@ public class ErrorPathTests
 	}
 
 	[Fact]
+	public void SQLExecute_without_connection_info_names_the_missing_connection()
+	{
+		Assert.Equal("connection", Assert.Throws<ArgumentNullException>(() => new SQLExecute()).ParamName);
+	}
+
+	[Fact]
 	public void Dispose_rolls_back_what_was_not_committed()
 	{
 		var db = Db.Fresh();

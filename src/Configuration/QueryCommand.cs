@@ -24,7 +24,7 @@ namespace Binarytree.Data.Configuration
 		//Constructructor
 		public QueryCommand(
 			string commandText = "",
-			CommandType commandType = CommandType.TableDirect,
+			CommandType commandType = CommandType.Text,
 			int commandTimeout = 3600,
 			object commandParams = null,
 			IDbTransaction commandTrans = null,

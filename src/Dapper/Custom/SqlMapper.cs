@@ -26,9 +26,12 @@ namespace Binarytree.Data.Dapper.Custom
 			return global::Dapper.SqlMapper.Execute(connection, command.Command);
 		}
 
-		public static object ExecuteScalar(this IDbConnection connection, CommandDefinition command)
+		/// <summary>
+		/// The first column of the first row converted to T; NULL or no row gives default(T)
+		/// </summary>
+		public static T ExecuteScalar<T>(this IDbConnection connection, CommandDefinition command)
 		{
-			return global::Dapper.SqlMapper.ExecuteScalar(connection, command.Command);
+			return global::Dapper.SqlMapper.ExecuteScalar<T>(connection, command.Command);
 		}
 	}
 }
