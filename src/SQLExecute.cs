@@ -62,9 +62,9 @@ namespace Binarytree.Data
             }
             else
             {
-                List<T> Leave = new List<T>();
-                Leave.Add(Data);
-                return Leave;
+                List<T> Output = new List<T>();
+                Output.Add(Data);
+                return Output;
             }
         }
 
@@ -311,13 +311,13 @@ namespace Binarytree.Data
                                 }
                             }
 
-                            dynamic Leave = new ExpandoObject();
-                            Leave.pages = Page;
-                            Leave.Records = Rows;
-                            Leave.Data = Result;
+                            dynamic Output = new ExpandoObject();
+                            Output.pages = Page;
+                            Output.Records = Rows;
+                            Output.Data = Result;
 
                             //Return the information 
-                            return Leave;
+                            return Output;
                         }
                     }
 

@@ -409,36 +409,36 @@ namespace Binarytree.Data.Configuration
         private string[] OrderBuilder(IDataMap Mapper, string Sort = null)
         {
             StringBuilder sb = new StringBuilder();
-            StringBuilder sb12 = new StringBuilder();
+            StringBuilder sbNames = new StringBuilder();
             string[] resultado = new string[] { "", "" };
             if (Sort != null)
                 if (Sort.Length > 0)
                 {
                     sb.Append(Sort).Append(" ,");
-                    sb12.Append(Sort).Append(" ,");
+                    sbNames.Append(Sort).Append(" ,");
                 }
             foreach (DataProperty p in Mapper.Properties.Where(p => (bool)p.Flags[PropertyFlags.isSort] == true))
             {
                 if ((dbSortDirection)p.CommandFlags["Sort"] == dbSortDirection.DESC)
                 {
                     sb.Append(" ").Append(Builder.DelimiterStart).Append(p.ColumnName).Append(Builder.DelimiterEnd).Append(" DESC ,");
-                    sb12.Append(" ").Append(Builder.DelimiterStart).Append(p.Name).Append(Builder.DelimiterEnd).Append(" DESC ,");
+                    sbNames.Append(" ").Append(Builder.DelimiterStart).Append(p.Name).Append(Builder.DelimiterEnd).Append(" DESC ,");
                 }
                 else if ((dbSortDirection)p.CommandFlags["Sort"] == dbSortDirection.ASC)
                 {
                     sb.Append(" ").Append(Builder.DelimiterStart).Append(p.ColumnName).Append(Builder.DelimiterEnd).Append(" ASC ,");
-                    sb12.Append(" ").Append(Builder.DelimiterStart).Append(p.Name).Append(Builder.DelimiterEnd).Append(" ASC ,");
+                    sbNames.Append(" ").Append(Builder.DelimiterStart).Append(p.Name).Append(Builder.DelimiterEnd).Append(" ASC ,");
                 }
             }
             resultado[0] = sb.ToString();
-            resultado[1] = sb12.ToString();
+            resultado[1] = sbNames.ToString();
             if (resultado[0].Length > 0)
             {
-                resultado[0] = resultado[0].Substring(0, resultado[0].Length - 2); //remove the coddle in the end
+                resultado[0] = resultado[0].Substring(0, resultado[0].Length - 2); //remove the comma at the end
             }
             if (resultado[1].Length > 0)
             {
-                resultado[1] = resultado[1].Substring(0, resultado[1].Length - 2); //remove the coddle in the end
+                resultado[1] = resultado[1].Substring(0, resultado[1].Length - 2); //remove the comma at the end
             }
             if (resultado[0].Trim().Length > 0)
             {

@@ -40,8 +40,8 @@ namespace Binarytree.Data.Extenders {
             QueryExtender QueryExtender = new QueryExtender();
             string Where = "";
 
-            StringBuilder bf = new StringBuilder("");
-            StringBuilder bf1 = new StringBuilder();
+            StringBuilder whereBuilder = new StringBuilder("");
+            StringBuilder sortBuilder = new StringBuilder();
             string orderby = "";
 
             QueryExtender.totalRows = totalRows;
@@ -63,23 +63,23 @@ namespace Binarytree.Data.Extenders {
                     Parameter = DataMap.Properties.FirstOrDefault(x => x.Name.ToLower() == Node.key.ToLower());
                     if (Parameter != null) {
                         Parameter.CommandFlags["FilterCase"] = QueryBuilder.GetOperator(Node.mark);
-                        bf.Append(QueryBuilder.FilterConstruct(Parameter, Node.value)).Append(" AND ");
+                        whereBuilder.Append(QueryBuilder.FilterConstruct(Parameter, Node.value)).Append(" AND ");
                     }
                     else
-                        bf.Append(ColumnKey(Node.key)).Append(" ").Append(QueryBuilder.GetOperatorString(Node.mark)).Append(" '").Append((Node.value ?? "").Replace("'", "''")).Append("' AND ");
+                        whereBuilder.Append(ColumnKey(Node.key)).Append(" ").Append(QueryBuilder.GetOperatorString(Node.mark)).Append(" '").Append((Node.value ?? "").Replace("'", "''")).Append("' AND ");
                 }
 
                 if (quickFilter.Count > 1)
-                    bf.Append('(');
+                    whereBuilder.Append('(');
 
                 foreach (FilterNode Node in quickFilter) {
                     Parameter = DataMap.Properties.FirstOrDefault(x => x.Name.ToLower() == Node.key.ToLower());
                     if (Parameter != null) {
                         Parameter.CommandFlags["FilterCase"] = QueryBuilder.GetOperator(Node.mark);
-                        bf.Append(QueryBuilder.FilterConstruct(Parameter, Node.value)).Append(" OR ");
+                        whereBuilder.Append(QueryBuilder.FilterConstruct(Parameter, Node.value)).Append(" OR ");
                     }
                     else
-                        bf.Append(ColumnKey(Node.key)).Append(" ").Append(QueryBuilder.GetOperatorString(Node.mark)).Append(" '").Append((Node.value ?? "").Replace("'", "''")).Append("' OR ");
+                        whereBuilder.Append(ColumnKey(Node.key)).Append(" ").Append(QueryBuilder.GetOperatorString(Node.mark)).Append(" '").Append((Node.value ?? "").Replace("'", "''")).Append("' OR ");
                 }
 
                 foreach (SortNode Node in sort) {
@@ -93,21 +93,21 @@ namespace Binarytree.Data.Extenders {
                         ColumnName = Node.key.Replace("\"", "\"\"");
 
                     if (Node.order == dbSortDirection.DESC)
-                        bf1.Append('\"').Append(ColumnName).Append("\" DESC ,");
+                        sortBuilder.Append('\"').Append(ColumnName).Append("\" DESC ,");
                     else if (Node.order == dbSortDirection.ASC)
-                        bf1.Append('\"').Append(ColumnName).Append("\" ASC ,");
+                        sortBuilder.Append('\"').Append(ColumnName).Append("\" ASC ,");
                 }
 
-                if (bf.Length > 0) {
+                if (whereBuilder.Length > 0) {
                     int trim = quickFilter.Count > 0 ? 4 : 5;
                     if (quickFilter.Count > 1)
-                        Where = "(" + bf.ToString().Substring(0, bf.Length - trim) + "))";
+                        Where = "(" + whereBuilder.ToString().Substring(0, whereBuilder.Length - trim) + "))";
                     else
-                        Where = "(" + bf.ToString().Substring(0, bf.Length - trim) + ")";
+                        Where = "(" + whereBuilder.ToString().Substring(0, whereBuilder.Length - trim) + ")";
                 }
                 
-                if (bf1.Length > 0)
-                    orderby = bf1.ToString().Substring(0, bf1.Length - 2);
+                if (sortBuilder.Length > 0)
+                    orderby = sortBuilder.ToString().Substring(0, sortBuilder.Length - 2);
             }
 
             
