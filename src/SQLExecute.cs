@@ -35,7 +35,7 @@ namespace Binarytree.Data
         {
             // Setup defaults 
             ConnectionInformation.Connection = CloneConnection(ConnectionInfo?.Connection);
-            ConnectionInformation.DatabaseType = (ConnectionInfo.DatabaseType);
+            ConnectionInformation.DatabaseType = ConnectionInfo.DatabaseType;
             ConnectionInformation.QueryCaching = ConnectionInfo.QueryCaching;
             ConnectionInformation.TimeOut = ConnectionInfo.TimeOut;
         }
@@ -301,10 +301,10 @@ namespace Binarytree.Data
                             //Pager 
                             if (Rows > 0)
                             {
-                                Page = Rows / Convert.ToInt32(Extender.pageSize);
+                                Page = Rows / Extender.pageSize;
 
                                 int extra = 0;
-                                System.Math.DivRem(Rows, Convert.ToInt32(Extender.pageSize), out extra);
+                                System.Math.DivRem(Rows, Extender.pageSize, out extra);
                                 if (extra > 0)
                                 {
                                     Page = Page + 1;

@@ -240,8 +240,7 @@ namespace Binarytree.Data
 		{
 			using (var query = new QueryBuilder(_connection_info.DatabaseType))
 			{
-				string _query = query.Delete<T>((object)data);
-				NonQuery(_query);
+				NonQuery(query.Delete<T>(data));
 				return true;
 			}
 		}

@@ -476,7 +476,6 @@ namespace Binarytree.Data.Configuration
                         WhereBuilder.Append(Builder.DelimiterStart + p.ColumnName + Builder.DelimiterEnd).Append("=" + val + " AND ");
                 }
             }
-            Where = "";
             Where = WhereBuilder.ToString();
             if (Where.Trim().Length > 0)
                 Where = Where.Substring(0, Where.Length - 5); //remove the last AND
@@ -487,8 +486,7 @@ namespace Binarytree.Data.Configuration
 
         internal bool Editable(DataProperty prop, dbCommandType CommandType, object Value)
         {
-            bool resultado = true;
-            resultado = ((bool)prop.Flags[PropertyFlags.isIgnored] == false);
+            bool resultado = ((bool)prop.Flags[PropertyFlags.isIgnored] == false);
             if ((bool)prop.Flags[PropertyFlags.isReadOnly] == true)
             {
                 if ((dbCommandType)prop.CommandFlags["ReadOnly"] == dbCommandType.None || (dbCommandType)prop.CommandFlags["ReadOnly"] == CommandType)
@@ -563,8 +561,7 @@ namespace Binarytree.Data.Configuration
                     setter(Data, value);
                 }
             }
-            dynamic newData = (T)Data;
-            return newData;
+            return (T)Data;
         }
         #endregion
 

@@ -178,7 +178,7 @@ namespace Binarytree.Data.Configuration {
                 .Append(" ) VALUES (")
                 .Append(Columns[2])
                 .Append(") RETURNING *;")
-                .ToString(); ;
+                .ToString();
         }
         #endregion
 
