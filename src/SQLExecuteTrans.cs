@@ -10,7 +10,7 @@ using Binarytree.Data.Enums;
 namespace Binarytree.Data
 {
 	/// <summary>
-	/// Ouerys Transaction...
+	/// Queries in a transaction.
 	/// </summary>
 	public class SQLExecuteTrans : IDisposable
 
@@ -32,7 +32,7 @@ namespace Binarytree.Data
 		public Exception last_error { get; private set; } = null;
 
 		/// <summary>
-		/// Constructer,Database Connection.
+		/// Constructor, database connection.
 		/// </summary>
 		public SQLExecuteTrans(IConnectionInfo connection_info = null)
 		{

@@ -8,7 +8,7 @@ using Binarytree.Data.Enums;
 namespace Binarytree.Data.Configuration
 {
 	/// <summary>
-	/// Interface used as a parameter in the classes ExecuteDapper and QueryBuilder
+	/// Interface used as a parameter in the classes Execute, SQLExecute and SQLExecuteTrans
 	/// </summary>
 	public interface IConnectionInfo
 	{
@@ -18,12 +18,12 @@ namespace Binarytree.Data.Configuration
 		IDbConnection Connection { get; }
 
 		/// <summary>
-		/// Connectio string
+		/// Connection string
 		/// </summary>
 		/// <example>
 		/// <para>MsSql</para>
 		/// Data Source=MyServer;Initial Catalog=MyDataBase;Integrated Security=True; Connection Timeout=30.
-		/// <para>PostegreSql</para>
+		/// <para>PostgreSQL</para>
 		/// User ID=MyUser;Password=MyPassword;Host=MyHost;Port=MyPort;Database=MyDataBase;Pooling=true;Encoding=UTF8
 		/// </example>
 		string ConnectionString { get; }
@@ -39,7 +39,7 @@ namespace Binarytree.Data.Configuration
 		int TimeOut { get; }
 
 		/// <summary>
-		/// Has no summary here. ConnectionInfo sets it to false unless the caller passes true.
+		/// Lets Dapper keep the query's plan in its cache. ConnectionInfo sets it to false unless the caller passes true.
 		/// </summary>
 		bool QueryCaching { get; }
 	}

@@ -21,7 +21,7 @@ namespace Binarytree.Data.Configuration
 		public IDbTransaction CommandTrans { get; set; }
 		public bool Buffering { get; set; }
 
-		//Constructructor
+		//Constructor
 		public QueryCommand(
 			string commandText = "",
 			CommandType commandType = CommandType.Text,
