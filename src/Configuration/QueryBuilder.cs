@@ -350,7 +350,7 @@ namespace Binarytree.Data.Configuration
             StringBuilder columnsValue = new StringBuilder();
             string val = string.Empty;
             object valueTyped = null;
-            dynamic valuetmp = null;
+            dynamic property = null;
             switch (CommandType)
             {
                 case dbCommandType.Select:
@@ -374,10 +374,10 @@ namespace Binarytree.Data.Configuration
                             valueTyped = null;
                             if (Data != null)
                             {
-                                valuetmp = Data.GetType().GetProperty(c.Name);
-                                if (valuetmp != null)
+                                property = Data.GetType().GetProperty(c.Name);
+                                if (property != null)
                                 {
-                                    valueTyped = valuetmp.GetValue(Data, null);
+                                    valueTyped = property.GetValue(Data, null);
                                 }
                             }
                             val = ColumnValue(c, valueTyped);
