@@ -77,11 +77,8 @@ namespace Binarytree.Data
 
         public Object Query(Configuration.QueryCommand Command, Configuration.IConnectionInfo ConnectionInfo)
         {
-            if (ConnectionInfo.Connection != null)
-                sqlConnection = CloneConnection(ConnectionInfo.Connection);
-
-            // Copied into a list, so the rows outlive the clone that Dispose or the next call releases.
-            return sqlConnection.Query(GetCommandDefinition(Command, ConnectionInfo)).ToList();
+            // The rows of QueryList, copied into a list, so they outlive the clone that Dispose or the next call releases.
+            return QueryList(Command, ConnectionInfo);
         }
         public bool NonQuery(Configuration.QueryCommand Command, Configuration.IConnectionInfo ConnectionInfo)
         {
